@@ -4,7 +4,6 @@ using System.Threading;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Data;
-using Avalonia.Data.Core.Plugins;
 using Avalonia.Markup.Xaml;
 using MsBox.Avalonia;
 using Watermarker.Helpers;
@@ -59,9 +58,8 @@ namespace Watermarker
             {
                 if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
                 {
-                    // If this throws, the main window and the exit handler below are skipped, but
-                    // the error is still logged.
-                    BindingPlugins.DataValidators.RemoveAt(0);
+                    // Avalonia 12 turns data-annotations validation on only when the builder asks
+                    // for it, so no validator needs removing here.
                     // With "/background" in any letter case, no window is created here; the tray
                     // menu creates it later.
                     if (desktop.Args is null || !desktop.Args.Contains("/background", StringComparer.OrdinalIgnoreCase))
