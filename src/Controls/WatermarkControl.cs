@@ -279,9 +279,8 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
             if (!string.IsNullOrEmpty(WatermarkText) && WatermarkOpacity > 0)
             {
                 var fontSize = WatermarkFontSize;
-                // Opacity is applied here to the brush and again by PushOpacity in the draw
-                // methods, so the visible alpha is its square: 0.8 gives 0.64.
-                var brush = new SolidColorBrush(Brush, WatermarkOpacity); // 使用Brush属性，设置透明度
+                // The draw methods apply the opacity once with PushOpacity.
+                var brush = new SolidColorBrush(Brush); // 使用Brush属性
                 var opacity = WatermarkOpacity;
                 var rotation = Rotation;
                 var fontFamily = WatermarkFontFamily;
@@ -375,13 +374,12 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
         var centerX = x + textWidth / 2;
         var centerY = y + textHeight / 2;
         var angle = rotation * Math.PI / 180;
-        // Avalonia matrices apply left to right: move the text centre to the origin, add the
-        // offset, rotate, then move back. The offset is therefore rotated with the text, so at -45
-        // degrees OffsetX moves it diagonally.
+        // Avalonia matrices apply left to right: move the text centre to the origin, rotate, move
+        // back, then add the offset, so the offset moves along the screen's axes.
         var matrix = Matrix.CreateTranslation(-centerX, -centerY) *
-                     Matrix.CreateTranslation(OffsetX, OffsetY) *
                      Matrix.CreateRotation(angle) *
-                     Matrix.CreateTranslation(centerX, centerY);
+                     Matrix.CreateTranslation(centerX, centerY) *
+                     Matrix.CreateTranslation(OffsetX, OffsetY);
 
         // Transform and opacity are popped in reverse order when the using blocks end.
         using (context.PushTransform(matrix))
@@ -390,7 +388,7 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
             if (IsHollow)
             {
                 // 镂空效果 - 只绘制轮廓
-                var pen = new Pen(new SolidColorBrush(Brush, opacity), HollowOutlineThickness);
+                var pen = new Pen(new SolidColorBrush(Brush), HollowOutlineThickness);
 
                 // 获取文本几何
                 var geometry = formattedText.BuildGeometry(new Point(x, y));
@@ -442,7 +440,7 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
                     {
                         if (IsHollow)
                         {
-                            var pen = new Pen(new SolidColorBrush(Brush, opacity), HollowOutlineThickness);
+                            var pen = new Pen(new SolidColorBrush(Brush), HollowOutlineThickness);
                             var geometry = formattedText.BuildGeometry(new Point(x, y));
                             if (geometry != null)
                                 context.DrawGeometry(null, pen, geometry);
