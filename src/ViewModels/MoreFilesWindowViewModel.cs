@@ -186,8 +186,15 @@ public partial class MoreFilesWindowViewModel : ViewModelBase
         {
             foreach (string folder in folders)
             {
-                // The desktop's default handler opens the folder (xdg-open on Linux).
-                Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
+                try
+                {
+                    // The desktop's default handler opens the folder (xdg-open on Linux).
+                    Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
+                }
+                catch (Exception ex)
+                {
+                    LoggerHelper.Error($"打开文件夹 {folder} 时出错，错误消息：{ex.Message}");
+                }
             }
         }
     }
