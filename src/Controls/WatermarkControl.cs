@@ -75,9 +75,8 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
     public static readonly StyledProperty<double> HollowOutlineThicknessProperty =
         AvaloniaProperty.Register<WatermarkControl, double>(nameof(HollowOutlineThickness), 1);
 
-    public WatermarkControl()
+    static WatermarkControl()
     {
-
         // A change to any of these properties invalidates the visual so Render runs again. A new
         // watermark property must be listed here, or edits to it won't redraw.
         AffectsRender<WatermarkControl>(
@@ -100,7 +99,10 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
             IsUnderlinedProperty,
             IsHollowProperty,
             HollowOutlineThicknessProperty);
+    }
 
+    public WatermarkControl()
+    {
         // Render fills the whole bounds with this brush, and transparent keeps that fill
         // invisible.
         Background = Brushes.Transparent;
@@ -242,8 +244,9 @@ public class WatermarkControl : ContentControl, INotifyPropertyChanged
             // 渲染图片（在水印之前）
             if (!string.IsNullOrEmpty(Source))
             {
-                // Source is a file path, and it is decoded again on every render.
-                var bitmap = new Bitmap(Source);
+                // Source is a file path, and it is decoded again on every render and released
+                // once drawn.
+                using var bitmap = new Bitmap(Source);
                 if (bitmap != null)
                 {
                     // A uniform fit that can also enlarge. For example, 800x600 bounds and a
