@@ -387,7 +387,15 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
                 var path = file.Path.LocalPath;
                 // The view model itself is passed as the settings, so its values at the moment of
                 // saving are used.
-                await ImageFileHelper.SaveWatermarkedImageAsync(this, FilePath, path);
+                try
+                {
+                    await ImageFileHelper.SaveWatermarkedImageAsync(this, FilePath, path);
+                }
+                catch (Exception ex)
+                {
+                    var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"保存图片失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                    await msgBoxStandard.ShowAsync();
+                }
             }
         }
     }
@@ -432,9 +440,21 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
                 {
                     if (File.Exists(filePath))
                     {
+                        Bitmap bitmap;
+                        try
+                        {
+                            bitmap = new Bitmap(filePath);
+                        }
+                        catch (Exception ex)
+                        {
+                            var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"打开图片失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                            await msgBoxStandard.ShowAsync();
+                            return;
+                        }
+
                         FilePath = filePath;
 
-                        var bitmap = new Bitmap(filePath);
+                        this.ImageSource?.Dispose();
                         this.ImageSource = bitmap;
 
                         // Calculate preview size to fit in the viewbox while maintaining aspect ratio
