@@ -195,7 +195,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
         // text.
         if (string.IsNullOrWhiteSpace(Text))
         {
-            var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("警告", "请先设置水印文本", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning);
+            var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("警告", "请先设置水印文本", ButtonEnum.Ok, Icon.Warning);
             await msgBoxStandard.ShowAsync();
             return;
         }
@@ -242,7 +242,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
             }
             catch (Exception ex)
             {
-                var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"保存配置失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"保存配置失败: {ex.Message}", ButtonEnum.Ok, Icon.Error);
                 await msgBoxStandard.ShowAsync();
             }
         }
@@ -292,7 +292,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
                 "错误",
                 $"加载配置失败: {ex.Message}",
                 ButtonEnum.Ok,
-                MsBox.Avalonia.Enums.Icon.Error);
+                Icon.Error);
             await msgBoxStandard.ShowAsync();
         }
     }
@@ -312,9 +312,9 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
             "确认删除",
             $"确定要删除配置 '{Name}' 吗?",
             ButtonEnum.YesNo,
-            MsBox.Avalonia.Enums.Icon.Question).ShowAsync();
+            Icon.Question).ShowAsync();
 
-        if (result == MsBox.Avalonia.Enums.ButtonResult.Yes)
+        if (result == ButtonResult.Yes)
         {
             try
             {
@@ -326,7 +326,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
             }
             catch (Exception ex)
             {
-                var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"删除配置失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"删除配置失败: {ex.Message}", ButtonEnum.Ok, Icon.Error);
                 await msgBoxStandard.ShowAsync();
             }
         }
@@ -393,7 +393,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
                 }
                 catch (Exception ex)
                 {
-                    var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"保存图片失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                    var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"保存图片失败: {ex.Message}", ButtonEnum.Ok, Icon.Error);
                     await msgBoxStandard.ShowAsync();
                 }
             }
@@ -447,7 +447,7 @@ public partial class MainWindowViewModel : ViewModelBase, IWatermarkSetting, IWa
                         }
                         catch (Exception ex)
                         {
-                            var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"打开图片失败: {ex.Message}", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error);
+                            var msgBoxStandard = MessageBoxManager.GetMessageBoxStandard("错误", $"打开图片失败: {ex.Message}", ButtonEnum.Ok, Icon.Error);
                             await msgBoxStandard.ShowAsync();
                             return;
                         }
